@@ -1,0 +1,10 @@
+using System.Windows;
+
+
+namespace BeldeNix
+{
+    // Interaction logic for App.xaml
+    public partial class App : Application
+    {
+    }
+}
