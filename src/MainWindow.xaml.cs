@@ -5,6 +5,9 @@ using System.Windows.Input;
 using System.Windows.Media;
 using Color = System.Windows.Media.Color;
 using Renci.SshNet;
+using Renci.SshNet.Common;
+using System.IO;
+using System.Linq;
 using System;
 using System.Threading.Tasks;
 using NetSparkleUpdater;
@@ -24,7 +27,7 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
-        statusCheck();
+        Task.Run(statusCheck);
         SparkleUpdater _sparkle = new SparkleUpdater(
             "http://vserver.example:8080/server-tool/appcast.xml",
             new Ed25519Checker(SecurityMode.Strict, null, "NetSparkle_Ed25519.pub"))
@@ -49,7 +52,7 @@ public partial class MainWindow : Window
     {
         try
         {
-            Ping ping = new Ping();
+            using Ping ping = new Ping();
             PingReply pingReply = ping.Send("vserver.example");
             if (pingReply.Status == IPStatus.Success)
             {
@@ -76,12 +79,13 @@ public partial class MainWindow : Window
         if (!string.IsNullOrEmpty(textBoxValue) && !string.IsNullOrEmpty(passwordBoxValue))
         {
             string login = textBoxValue.Replace(" ", "");
-            string password = passwordBoxValue.Replace(" ", "");
+            string password = passwordBoxValue;
             if (login.Length > 0 && password.Length > 0)
             {
                 // connect to SSH server and create new SSH client object
                 using (var client = new SshClient(pw, login, password))
                 {
+                    client.HostKeyReceived += checkHostKey;
 
                     try
                     {
@@ -89,7 +93,12 @@ public partial class MainWindow : Window
                         client.Connect();
                         Console.WriteLine("Client verbunden!");
                         client.Disconnect();
+                        textBoxLoginName.Text = login;
                         loggedIn();
+                    }
+                    catch (Exception ex) when (ex is not SshAuthenticationException)
+                    {
+                        MessageBox.Show(ex.Message, "SSH");
                     }
                     catch
                     {
@@ -124,9 +133,11 @@ public partial class MainWindow : Window
         string textBoxValue = textBoxLoginName.Text;
         string passwordBoxValue = passwordBoxLoginPassword.Password;
         string pw = "vserver.example";
-        
+        try
+        {
             using (var client = new SshClient(pw, textBoxValue, passwordBoxValue))
             {
+                client.HostKeyReceived += checkHostKey;
                 // Establish SSH connection
                 client.Connect();
                 Trace.WriteLine("Client verbunden!");
@@ -143,8 +154,22 @@ public partial class MainWindow : Window
                 }
 
             }
-        
-        
+        }
+        catch (Exception ex)
+        {
+            MessageBox.Show(ex.Message, "SSH");
+            return "";
+        }
+    }
+
+    // Trusts the server only with a host key that stands for vserver.example in the user's known_hosts.
+    void checkHostKey(object sender, HostKeyEventArgs e)
+    {
+        string knownHosts = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), ".ssh", "known_hosts");
+        string hostKey = Convert.ToBase64String(e.HostKey);
+        e.CanTrust = File.Exists(knownHosts) && File.ReadLines(knownHosts)
+            .Select(line => line.Split(' ', StringSplitOptions.RemoveEmptyEntries))
+            .Any(fields => fields.Length > 2 && fields[0].Split(',').Contains("vserver.example") && fields[2] == hostKey);
     }
 
     void statusCheckTS()
@@ -305,7 +330,6 @@ public partial class MainWindow : Window
             CustomInstallerArguments = "",
             ShowsUIOnMainThread = true
         };
-        _sparkle.StartLoop(true);
         _sparkle.CheckForUpdatesAtUserRequest(false);
     }
 }
