@@ -74,7 +74,7 @@ public partial class MainWindow : Window
     {
         string textBoxValue = textBoxLoginName.Text;
         string passwordBoxValue = passwordBoxLoginPassword.Password;
-        string pw = "vserver.example";
+        string host = "vserver.example";
         Console.WriteLine("Dispatcher gestartet!");
         if (!string.IsNullOrEmpty(textBoxValue) && !string.IsNullOrEmpty(passwordBoxValue))
         {
@@ -83,7 +83,7 @@ public partial class MainWindow : Window
             if (login.Length > 0 && password.Length > 0)
             {
                 // connect to SSH server and create new SSH client object
-                using (var client = new SshClient(pw, login, password))
+                using (var client = new SshClient(host, login, password))
                 {
                     client.HostKeyReceived += checkHostKey;
 
@@ -132,10 +132,10 @@ public partial class MainWindow : Window
     {
         string textBoxValue = textBoxLoginName.Text;
         string passwordBoxValue = passwordBoxLoginPassword.Password;
-        string pw = "vserver.example";
+        string host = "vserver.example";
         try
         {
-            using (var client = new SshClient(pw, textBoxValue, passwordBoxValue))
+            using (var client = new SshClient(host, textBoxValue, passwordBoxValue))
             {
                 client.HostKeyReceived += checkHostKey;
                 // Establish SSH connection
