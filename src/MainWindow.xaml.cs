@@ -79,11 +79,10 @@ public partial class MainWindow : Window
         if (!string.IsNullOrEmpty(textBoxValue) && !string.IsNullOrEmpty(passwordBoxValue))
         {
             string login = textBoxValue.Replace(" ", "");
-            string password = passwordBoxValue;
-            if (login.Length > 0 && password.Length > 0)
+            if (login.Length > 0 && passwordBoxValue.Length > 0)
             {
                 // connect to SSH server and create new SSH client object
-                using (var client = new SshClient(host, login, password))
+                using (var client = new SshClient(host, login, passwordBoxValue))
                 {
                     client.HostKeyReceived += checkHostKey;
 
